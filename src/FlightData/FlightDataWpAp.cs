@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using BraleLia.Data;
-using BraleLia.Server;
 using System.Text.RegularExpressions;
 using ISO_Classes;
 
@@ -659,12 +657,15 @@ namespace BraleLia.FlightData
             try
             {
                 WebRequest request = WebRequest.Create
-                ("https://skyvector.com/airport/" + icao);
-                WebResponse response = request.GetResponse();
-                if (response.ResponseUri.AbsolutePath.ToString() == "/airports")
-                    return false;
-                link = response.ResponseUri.ToString();
-                return true;
+                (System.Configuration.ConfigurationManager.AppSettings["ChartsUrl"] + "/airport/" + icao);
+                // The response is closed, or its connection stays taken and later requests wait.
+                using (WebResponse response = request.GetResponse())
+                {
+                    if (response.ResponseUri.AbsolutePath.ToString() == "/airports")
+                        return false;
+                    link = response.ResponseUri.ToString();
+                    return true;
+                }
             }
             catch
             {

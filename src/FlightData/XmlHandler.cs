@@ -1,5 +1,4 @@
 using BraleLia.FlightData;
-using BraleLia.Server;
 using ISO_Classes;
 using System;
 using System.Collections.Generic;

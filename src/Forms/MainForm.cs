@@ -522,6 +522,12 @@ namespace BraleLia.Forms
 			DisplayText("SimConnect exception received: " + data.dwException.ToString());
 		}
 
+		void Simconnect_OnRecvSimobjectDataBytype(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE data)
+		{
+			if ((DATA_REQUESTS)data.dwRequestID == DATA_REQUESTS.REFRESH_AIRPLANE)
+				lastAirplaneData = (AirplaneData)data.dwData[0];
+		}
+
 		void Simconnect_OnRecvSystemState(SimConnect sender, SIMCONNECT_RECV_SYSTEM_STATE data)
 		{
 			WriteLog("SystemState recv: " + ((uint)data.dwRequestID).ToString() + " / " + ((DATA_REQUESTS)data.dwRequestID).ToString());
@@ -580,6 +586,7 @@ namespace BraleLia.Forms
 			switch ((SYSTEM_EVENT)recEvent.uEventID)
 			{
 				case SYSTEM_EVENT.FLIGHTPLAN_CHANGED:
+				case SYSTEM_EVENT.FLIGHTPLAN_LOADED:
 					simconnect.RequestSystemState(DATA_REQUESTS.REFRESH_FLIGHTPLAN, "FlightPlan");
 					break;
 				case SYSTEM_EVENT.FLIGHTPLAN_DISABLED:
@@ -830,7 +837,7 @@ namespace BraleLia.Forms
 					try
 					{
 						WebClient c = new WebClient();
-						string data = c.DownloadString("https://aviationweather.gov/adds/dataserver_current/httpparam?dataSource=metars&requestType=retrieve&format=xml&stationString=" + tmpIcao + "&hoursBeforeNow=1");
+						string data = c.DownloadString(System.Configuration.ConfigurationManager.AppSettings["MetarUrl"] + "?dataSource=metars&requestType=retrieve&format=xml&stationString=" + tmpIcao + "&hoursBeforeNow=1");
 						XmlDocument doc = new XmlDocument();
 						doc.LoadXml(data);
 						// Only the first METAR from the last hour is posted. A missing node or
@@ -964,6 +971,8 @@ namespace BraleLia.Forms
 				case "-departure":
 				case "-dep":
 				case "-metar":
+				case "-reload":
+				case "-refresh":
 					return true;
 				default:
 					return false;

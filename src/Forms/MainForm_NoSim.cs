@@ -483,7 +483,7 @@ namespace BraleLia.Forms
                             {
                             // Only reports from the last hour are asked for. The code is put into
                             // the query string unescaped.
-                            string xmlstring = wc.DownloadString("https://aviationweather.gov/adds/dataserver_current/httpparam?dataSource=metars&requestType=retrieve&format=xml&stationString=" + icao + "&hoursBeforeNow=1");
+                            string xmlstring = wc.DownloadString(System.Configuration.ConfigurationManager.AppSettings["MetarUrl"] + "?dataSource=metars&requestType=retrieve&format=xml&stationString=" + icao + "&hoursBeforeNow=1");
 
                             XmlDocument doc = new XmlDocument();
                             doc.LoadXml(xmlstring);
