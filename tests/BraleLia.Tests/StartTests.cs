@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BraleLia.Forms;
@@ -68,15 +69,18 @@ namespace BraleLia.Tests
             using (Session s = new Session(Session.Of(form)))
             {
                 string log = Ui.Get<string>(s.Form, "logdate") + "debug.log";
+                int start = File.Exists(log) ? File.ReadAllText(log).Length : 0;
+                Func<string> written = () => File.ReadAllText(log).Substring(start);
                 Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, checkBox).Checked = true);
                 s.Ask("-about");
+                Ui.WaitFor(() => written().Contains("> PRIVMSG #" + s.Channel + " :" + Program.Version + " by Rallerex"), "the reply is logged");
                 Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, checkBox).Checked = false);
                 s.Ask("-codes");
-                string written = File.ReadAllText(log);
-                Assert.Contains("Logging ENABLED", written);
-                Assert.Contains("> PRIVMSG #" + s.Channel + " :" + Program.Version + " by Rallerex", written);
-                Assert.Contains("Logging DISABLED", written);
-                Assert.DoesNotContain("No flightplan set", written);
+                Thread.Sleep(500);
+                Ui.Do(s.Form, () => { });
+                Assert.Contains("Logging ENABLED", written());
+                Assert.Contains("Logging DISABLED", written());
+                Assert.DoesNotContain("No flightplan set", written());
             }
         }
 
