@@ -33,7 +33,11 @@ namespace BraleLia.Tests
                     {
                         Form form = create();
                         while (!form.IsDisposed)
+                        {
+                            // Each run that ends puts back a plain context, which posts to the pool.
+                            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                             Application.Run(form);
+                        }
                     }
                     catch (Exception ex)
                     {
