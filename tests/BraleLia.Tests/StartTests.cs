@@ -57,8 +57,12 @@ namespace BraleLia.Tests
             using (Process program = Run(folder, Path.Combine(Environment.CurrentDirectory, "BraleLia.exe")))
             {
                 string window = XdoTool("search --sync --name \"^Fatal Error: runways.xml missing$\"").Trim();
-                XdoTool("key --window " + window + " Return");
-                Assert.True(program.WaitForExit(20000), "the process ends");
+                for (int i = 0; i < 20 && !program.HasExited; i++)
+                {
+                    XdoTool("key --window " + window + " Return");
+                    program.WaitForExit(1000);
+                }
+                Assert.True(program.HasExited, "the process ends");
                 Assert.NotEqual(0, program.ExitCode);
             }
         }
@@ -72,8 +76,11 @@ namespace BraleLia.Tests
                 int start = File.Exists(log) ? File.ReadAllText(log).Length : 0;
                 Func<string> written = () => File.ReadAllText(log).Substring(start);
                 Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, checkBox).Checked = true);
-                s.Ask("-about");
-                Ui.WaitFor(() => written().Contains("> PRIVMSG #" + s.Channel + " :" + Program.Version + " by Rallerex"), "the reply is logged");
+                Assert.StartsWith(Program.Version + " by Rallerex", s.Ask("-about"));
+                string reply = "> PRIVMSG #" + s.Channel + " :" + Program.Version + " by Rallerex";
+                for (int i = 0; i < 100 && !written().Contains(reply); i++)
+                    Thread.Sleep(100);
+                Assert.Contains(reply, written());
                 Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, checkBox).Checked = false);
                 s.Ask("-codes");
                 Thread.Sleep(500);
