@@ -433,7 +433,7 @@ namespace BraleLia.FlightData
                 latparts[0] = latparts[0].Insert(1, "0");
             if (latparts[1].Length < 2)//e.g. 1
                 latparts[1] = latparts[1].Insert(0, "0");
-            if (latparts[2].Length < 5)//e.g. 14.893
+            if (latparts[2].Length < 5 && latparts[2].Split('.')[0].Length < 2)//e.g. 4.89
                 latparts[2] = latparts[2].Insert(0, "0");
             if (latparts[2].Split('.')[0].Length < 2)//e.g. 4.9
                 latparts[2] = latparts[2].Insert(0, "0");
@@ -450,7 +450,7 @@ namespace BraleLia.FlightData
                 lonparts[0] = lonparts[0].Insert(1, "0");
             if (lonparts[1].Length < 2)//e.g. 1
                 lonparts[1] = lonparts[1].Insert(0, "0");
-            if (lonparts[2].Length < 5)//e.g. 14.893
+            if (lonparts[2].Length < 5 && lonparts[2].Split('.')[0].Length < 2)//e.g. 4.89
                 lonparts[2] = lonparts[2].Insert(0, "0");
             if (lonparts[2].Split('.')[0].Length < 2)//e.g. 4.9
                 lonparts[2] = lonparts[2].Insert(0, "0");
@@ -754,7 +754,7 @@ namespace BraleLia.FlightData
                 latparts[0] = latparts[0].Insert(1, "0");
             if (latparts[1].Length < 2)//e.g. 1
                 latparts[1] = latparts[1].Insert(0, "0");
-            if (latparts[2].Length < 5)//e.g. 14.893
+            if (latparts[2].Length < 5 && latparts[2].Split('.')[0].Length < 2)//e.g. 4.89
                 latparts[2] = latparts[2].Insert(0, "0");
 
             // Unlike the Waypoint version, there is no padding of seconds that have a single
@@ -769,7 +769,7 @@ namespace BraleLia.FlightData
                 lonparts[0] = lonparts[0].Insert(1, "0");
             if (lonparts[1].Length < 2)//e.g. 1
                 lonparts[1] = lonparts[1].Insert(0, "0");
-            if (lonparts[2].Length < 5)//e.g. 14.893
+            if (lonparts[2].Length < 5 && lonparts[2].Split('.')[0].Length < 2)//e.g. 4.89
                 lonparts[2] = lonparts[2].Insert(0, "0");
 
             lon = lonparts[0] + lonparts[1] + lonparts[2] + "00";

@@ -189,7 +189,8 @@ namespace BraleLia.FlightData
 
                     // Assumes the runway ends are listed with all first ends before their
                     // reciprocals, so only the first half is printed and each opposite end is
-                    // derived by adding 18. For example "04L" becomes "04L/22R".
+                    // derived by adding 18, past 36 counting on from 01. For example "04L" becomes
+                    // "04L/22R" and "27" becomes "27/09".
                     int runwayCount = runways.Count / 2;
                     for (int i = 0; i < runwayCount; i++)
                     {
@@ -199,19 +200,19 @@ namespace BraleLia.FlightData
                             switch (runway[2])
                             {
                                 case 'L':
-                                    newRunway += "/" + (int.Parse(runway.Substring(0, 2)) + 18).ToString() + "R";
+                                    newRunway += "/" + ((int.Parse(runway.Substring(0, 2)) + 17) % 36 + 1).ToString("00") + "R";
                                     break;
                                 case 'R':
-                                    newRunway += "/" + (int.Parse(runway.Substring(0, 2)) + 18).ToString() + "L";
+                                    newRunway += "/" + ((int.Parse(runway.Substring(0, 2)) + 17) % 36 + 1).ToString("00") + "L";
                                     break;
                                 case 'C':
-                                    newRunway += "/" + (int.Parse(runway.Substring(0, 2)) + 18).ToString() + "C";
+                                    newRunway += "/" + ((int.Parse(runway.Substring(0, 2)) + 17) % 36 + 1).ToString("00") + "C";
                                     break;
                                 default:
                                     break;
                             }
                         else
-                            newRunway += "/" + (int.Parse(runway.Substring(0, 2)) + 18).ToString();
+                            newRunway += "/" + ((int.Parse(runway.Substring(0, 2)) + 17) % 36 + 1).ToString("00");
                         runwayText = runwayText + newRunway + runwayInfo[i] + ",";
                         // Removes the comma that was just appended, so entries are joined by
                         // spaces only.

@@ -100,7 +100,7 @@ namespace BraleLia.Forms
 		/// The task is created unstarted and started in the constructor. ChatClient_OnConnected
 		/// awaits it.
 		/// </summary>
-		Task t = new Task(() => XmlHandler.InitializeAsync());
+		Task t = new Task(() => XmlHandler.InitializeAsync().Wait());
 		bool ConnectedMode = false;
 		string Channel = "";
 		FlightplanXml currentFlightplan = null;
@@ -405,8 +405,8 @@ namespace BraleLia.Forms
 				simconnect.OnRecvEvent += new SimConnect.RecvEventEventHandler(Simconnect_OnRecvEvent);
 				simconnect.SubscribeToSystemEvent(SYSTEM_EVENT.FOURSEC, "4sec");
 				simconnect.SubscribeToSystemEvent(SYSTEM_EVENT.FLIGHTPLAN_DISABLED, "FlightPlanDeactivated");
-				simconnect.SubscribeToSystemEvent(SYSTEM_EVENT.FLIGHTPLAN_LOADED, "FlightPlan");
-				// Loading a flight and a plan event share the FLIGHTPLAN_LOADED id.
+				simconnect.SubscribeToSystemEvent(SYSTEM_EVENT.FLIGHTPLAN_CHANGED, "FlightPlanActivated");
+				// Loading a flight re-reads the plan as well.
 				simconnect.SubscribeToSystemEvent(SYSTEM_EVENT.FLIGHTPLAN_LOADED, "FlightLoaded");
 				simconnect.SubscribeToSystemEvent(SYSTEM_EVENT.AIRPLANE_CHANGED, "AircraftLoaded");
 
@@ -546,7 +546,7 @@ namespace BraleLia.Forms
 							break;
 						}
 						currentFlightplan = new FlightplanXml(data.szString);
-						chatClient.Send("Flightplan has been changed to " + currentFlightplan.ToString(), "#" + Channel);
+						chatClient?.Send("Flightplan has been changed to " + currentFlightplan.ToString(), "#" + Channel);
 					}
 					catch (Exception ex)
 					{
@@ -752,7 +752,6 @@ namespace BraleLia.Forms
 						return;
 					case "-getplan":
 					case "-dlplan":
-					case "-fpl":
 						return;
 				}
 			}
@@ -944,6 +943,7 @@ namespace BraleLia.Forms
 				case "-sf":
 				case "-setflight":
 				case "-sfp":
+				case "-sp":
 				case "-coords":
 				case "-cf":
 				case "-cfp":
@@ -953,6 +953,7 @@ namespace BraleLia.Forms
 				case "-flightplan":
 				case "-fp":
 				case "-fullplan":
+				case "-flightlong":
 				case "-flightplanlong":
 				case "-fpl":
 				case "-info":

@@ -23,7 +23,7 @@ namespace BraleLia.Forms
         /// Created cold and started only by the three-argument constructor. ChatClient_OnConnected
         /// awaits it, so with the parameterless constructor that await never completes.
         /// </summary>
-        Task t = new Task(() => XmlHandler.InitializeAsync());
+        Task t = new Task(() => XmlHandler.InitializeAsync().Wait());
         string token;
 
         bool ConnectedMode = false;
@@ -287,8 +287,7 @@ namespace BraleLia.Forms
 
         /// <summary>
         /// Runs the mod-only switch first, then the public switch. A mod case that ends in break
-        /// also runs the public switch with the same word, so "-fpl" for a mod returns early and
-        /// never reaches the long-plan reply below.
+        /// also runs the public switch with the same word; one that returns does not.
         /// </summary>
         private void ParseMessage(string Message, string User, string Channel)
         {
@@ -369,10 +368,9 @@ namespace BraleLia.Forms
                     case "-nightbotpls":
                         break;
                     // Returning here means that for mods these words never reach the public
-                    // switch, including "-fpl".
+                    // switch.
                     case "-getplan":
                     case "-dlplan":
-                    case "-fpl":
                         return;
                 }
             // Runs for every accepted sender, mods included, after the mod switch above.
@@ -522,6 +520,7 @@ namespace BraleLia.Forms
                 case "-sf":
                 case "-setflight":
                 case "-sfp":
+                case "-sp":
                 case "-coords":
                 case "-cf":
                 case "-cfp":
@@ -531,6 +530,7 @@ namespace BraleLia.Forms
                 case "-flightplan":
                 case "-fp":
                 case "-fullplan":
+                case "-flightlong":
                 case "-flightplanlong":
                 case "-fpl":
                     return true;

@@ -262,10 +262,7 @@ namespace Microsoft.FlightSimulator.SimConnect
             if (newFlightPlan != flightPlan && string.IsNullOrEmpty(newFlightPlan))
                 Fire("FlightPlanDeactivated");
             else if (newFlightPlan != flightPlan)
-            {
-                Fire("FlightLoaded");
-                Fire("FlightPlan");
-            }
+                Fire("FlightPlanActivated");
             title = newTitle;
             flightPlan = newFlightPlan;
             try
