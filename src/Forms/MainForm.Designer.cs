@@ -21,7 +21,7 @@ namespace BraleLia.Forms
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
 			this.grpControls = new System.Windows.Forms.GroupBox();
 			this.chkLogfile = new System.Windows.Forms.CheckBox();
-			this.checkBox1 = new System.Windows.Forms.CheckBox();
+			this.chkAutoconnect = new System.Windows.Forms.CheckBox();
 			this.chkConnectmode = new System.Windows.Forms.CheckBox();
 			this.btnConnectchat = new System.Windows.Forms.Button();
 			this.btnConnect = new System.Windows.Forms.Button();
@@ -40,7 +40,7 @@ namespace BraleLia.Forms
 			// 
 			this.grpControls.BackColor = System.Drawing.Color.WhiteSmoke;
 			this.grpControls.Controls.Add(this.chkLogfile);
-			this.grpControls.Controls.Add(this.checkBox1);
+			this.grpControls.Controls.Add(this.chkAutoconnect);
 			this.grpControls.Controls.Add(this.chkConnectmode);
 			this.grpControls.Controls.Add(this.btnConnectchat);
 			this.grpControls.Controls.Add(this.btnConnect);
@@ -63,20 +63,20 @@ namespace BraleLia.Forms
 			this.chkLogfile.TabIndex = 4;
 			this.chkLogfile.Text = "Keep log file";
 			this.chkLogfile.UseVisualStyleBackColor = true;
-			this.chkLogfile.CheckedChanged += new System.EventHandler(this.checkBox2_CheckedChanged);
+			this.chkLogfile.CheckedChanged += new System.EventHandler(this.chkLogfile_CheckedChanged);
 			// 
-			// checkBox1
+			// chkAutoconnect
 			// 
-			this.checkBox1.AutoSize = true;
-			this.checkBox1.Enabled = false;
-			this.checkBox1.Location = new System.Drawing.Point(139, 110);
-			this.checkBox1.Name = "checkBox1";
-			this.checkBox1.Size = new System.Drawing.Size(114, 17);
-			this.checkBox1.TabIndex = 3;
-			this.checkBox1.Text = "Chat auto connect";
-			this.checkBox1.UseVisualStyleBackColor = true;
-			this.checkBox1.Visible = false;
-			this.checkBox1.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+			this.chkAutoconnect.AutoSize = true;
+			this.chkAutoconnect.Enabled = false;
+			this.chkAutoconnect.Location = new System.Drawing.Point(139, 110);
+			this.chkAutoconnect.Name = "chkAutoconnect";
+			this.chkAutoconnect.Size = new System.Drawing.Size(114, 17);
+			this.chkAutoconnect.TabIndex = 3;
+			this.chkAutoconnect.Text = "Chat auto connect";
+			this.chkAutoconnect.UseVisualStyleBackColor = true;
+			this.chkAutoconnect.Visible = false;
+			this.chkAutoconnect.CheckedChanged += new System.EventHandler(this.chkAutoconnect_CheckedChanged);
 			// 
 			// chkConnectmode
 			// 
@@ -165,7 +165,7 @@ namespace BraleLia.Forms
 			// 
 			// tt_tooltip
 			// 
-			this.tt_tooltip.Popup += new System.Windows.Forms.PopupEventHandler(this.tt_simconnect_Popup);
+			this.tt_tooltip.Popup += new System.Windows.Forms.PopupEventHandler(this.tt_tooltip_Popup);
 			// 
 			// MainForm
 			// 
@@ -197,7 +197,7 @@ namespace BraleLia.Forms
 		private System.Windows.Forms.Button btnConnectchat;
 		private System.Windows.Forms.CheckBox chkConnectmode;
 		private System.Windows.Forms.CheckBox chkLogfile;
-		private System.Windows.Forms.CheckBox checkBox1;
+		private System.Windows.Forms.CheckBox chkAutoconnect;
 		private System.Windows.Forms.NotifyIcon notifyIconStatus;
 		private System.Windows.Forms.ContextMenuStrip contextNotifyIcon;
 		private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemHeader;

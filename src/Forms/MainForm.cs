@@ -134,7 +134,7 @@ namespace BraleLia.Forms
 			this.autoConnectFs = autoconnectFs;
 		}
 
-		private void checkBox2_CheckedChanged(object sender, EventArgs e)
+		private void chkLogfile_CheckedChanged(object sender, EventArgs e)
 		{
 			// This order lets the "disabled" line be written before logging stops, and the
 			// "enabled" line only after it starts.
@@ -982,12 +982,12 @@ namespace BraleLia.Forms
 
 		#endregion
 
-		private void tt_simconnect_Popup(object sender, PopupEventArgs e)
+		private void tt_tooltip_Popup(object sender, PopupEventArgs e)
 		{
 
 		}
 	
-		private void checkBox1_CheckedChanged(object sender, EventArgs e)
+		private void chkAutoconnect_CheckedChanged(object sender, EventArgs e)
 		{
 		}
 	}

@@ -41,8 +41,8 @@ namespace BraleLia.Forms
 
         private System.Windows.Forms.GroupBox grpControls;
         private System.Windows.Forms.Button btnConnectchat;
-        private System.Windows.Forms.CheckBox checkBox2;
-        private System.Windows.Forms.CheckBox checkBox1;
+        private System.Windows.Forms.CheckBox chkLogfile;
+        private System.Windows.Forms.CheckBox chkAutoconnect;
         private System.Windows.Forms.NotifyIcon notifyIconStatus;
         private System.Windows.Forms.ContextMenuStrip contextNotifyIcon;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemHeader;
@@ -68,11 +68,11 @@ namespace BraleLia.Forms
         /// The disable line is written before debug is cleared and the enable line after it is set,
         /// so both lines reach the file.
         /// </summary>
-        private void checkBox2_CheckedChanged(object sender, EventArgs e)
+        private void chkLogfile_CheckedChanged(object sender, EventArgs e)
         {
             if (debug)
                 WriteLog("Logging DISABLED " + DateTime.Now.ToString("HH:mm:ss"));
-            debug = checkBox2.Checked;
+            debug = chkLogfile.Checked;
             if (debug)
                 WriteLog("Logging ENABLED " + DateTime.Now.ToString("HH:mm:ss"));
         }
@@ -569,8 +569,8 @@ namespace BraleLia.Forms
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm_NoSim));
             this.grpControls = new System.Windows.Forms.GroupBox();
-            this.checkBox2 = new System.Windows.Forms.CheckBox();
-            this.checkBox1 = new System.Windows.Forms.CheckBox();
+            this.chkLogfile = new System.Windows.Forms.CheckBox();
+            this.chkAutoconnect = new System.Windows.Forms.CheckBox();
             this.btnConnectchat = new System.Windows.Forms.Button();
             this.notifyIconStatus = new System.Windows.Forms.NotifyIcon(this.components);
             this.contextNotifyIcon = new System.Windows.Forms.ContextMenuStrip(this.components);
@@ -585,8 +585,8 @@ namespace BraleLia.Forms
             // grpControls
             // 
             this.grpControls.BackColor = System.Drawing.Color.WhiteSmoke;
-            this.grpControls.Controls.Add(this.checkBox2);
-            this.grpControls.Controls.Add(this.checkBox1);
+            this.grpControls.Controls.Add(this.chkLogfile);
+            this.grpControls.Controls.Add(this.chkAutoconnect);
             this.grpControls.Controls.Add(this.btnConnectchat);
             this.grpControls.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
             this.grpControls.Location = new System.Drawing.Point(0, 0);
@@ -598,29 +598,29 @@ namespace BraleLia.Forms
             this.grpControls.TabStop = false;
             this.grpControls.Text = "Controls";
             // 
-            // checkBox2
+            // chkLogfile
             // 
-            this.checkBox2.AutoSize = true;
-            this.checkBox2.Location = new System.Drawing.Point(5, 53);
-            this.checkBox2.Name = "checkBox2";
-            this.checkBox2.Size = new System.Drawing.Size(84, 17);
-            this.checkBox2.TabIndex = 4;
-            this.checkBox2.Text = "Keep log file";
-            this.checkBox2.UseVisualStyleBackColor = true;
-            this.checkBox2.CheckedChanged += new System.EventHandler(this.checkBox2_CheckedChanged);
+            this.chkLogfile.AutoSize = true;
+            this.chkLogfile.Location = new System.Drawing.Point(5, 53);
+            this.chkLogfile.Name = "chkLogfile";
+            this.chkLogfile.Size = new System.Drawing.Size(84, 17);
+            this.chkLogfile.TabIndex = 4;
+            this.chkLogfile.Text = "Keep log file";
+            this.chkLogfile.UseVisualStyleBackColor = true;
+            this.chkLogfile.CheckedChanged += new System.EventHandler(this.chkLogfile_CheckedChanged);
             // 
-            // checkBox1
+            // chkAutoconnect
             // 
-            this.checkBox1.AutoCheck = false;
-            this.checkBox1.AutoSize = true;
-            this.checkBox1.Enabled = false;
-            this.checkBox1.Location = new System.Drawing.Point(5, 76);
-            this.checkBox1.Name = "checkBox1";
-            this.checkBox1.Size = new System.Drawing.Size(114, 17);
-            this.checkBox1.TabIndex = 3;
-            this.checkBox1.Text = "Chat auto connect";
-            this.checkBox1.UseVisualStyleBackColor = true;
-            this.checkBox1.Visible = false;
+            this.chkAutoconnect.AutoCheck = false;
+            this.chkAutoconnect.AutoSize = true;
+            this.chkAutoconnect.Enabled = false;
+            this.chkAutoconnect.Location = new System.Drawing.Point(5, 76);
+            this.chkAutoconnect.Name = "chkAutoconnect";
+            this.chkAutoconnect.Size = new System.Drawing.Size(114, 17);
+            this.chkAutoconnect.TabIndex = 3;
+            this.chkAutoconnect.Text = "Chat auto connect";
+            this.chkAutoconnect.UseVisualStyleBackColor = true;
+            this.chkAutoconnect.Visible = false;
             // 
             // btnConnectchat
             // 

@@ -67,21 +67,21 @@ namespace BraleLia.Tests
             }
         }
 
-        [Theory, InlineData("MainForm", "chkLogfile"), InlineData("NoSim", "checkBox2")]
-        public void KeepLogFileWritesTheLogWhileChecked(string form, string checkBox)
+        [Theory, InlineData("MainForm"), InlineData("NoSim")]
+        public void KeepLogFileWritesTheLogWhileChecked(string form)
         {
             using (Session s = new Session(Session.Of(form)))
             {
                 string log = Ui.Get<string>(s.Form, "logdate") + "debug.log";
                 int start = File.Exists(log) ? File.ReadAllText(log).Length : 0;
                 Func<string> written = () => File.ReadAllText(log).Substring(start);
-                Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, checkBox).Checked = true);
+                Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, "chkLogfile").Checked = true);
                 Assert.StartsWith(Program.Version + " by Rallerex", s.Ask("-about"));
                 string reply = "> PRIVMSG #" + s.Channel + " :" + Program.Version + " by Rallerex";
                 for (int i = 0; i < 100 && !written().Contains(reply); i++)
                     Thread.Sleep(100);
                 Assert.Contains(reply, written());
-                Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, checkBox).Checked = false);
+                Ui.Do(s.Form, () => Ui.Get<CheckBox>(s.Form, "chkLogfile").Checked = false);
                 s.Ask("-codes");
                 Thread.Sleep(500);
                 Ui.Do(s.Form, () => { });
