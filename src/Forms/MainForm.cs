@@ -100,7 +100,7 @@ namespace BraleLia.Forms
 		/// The task is created unstarted and started in the constructor. ChatClient_OnConnected
 		/// awaits it.
 		/// </summary>
-		Task t = new Task(() => XmlHandler.InitializeAsync().Wait());
+		Task xmlTask = new Task(() => XmlHandler.InitializeAsync().Wait());
 		bool ConnectedMode = false;
 		string Channel = "";
 		FlightplanXml currentFlightplan = null;
@@ -120,7 +120,7 @@ namespace BraleLia.Forms
 
 		public MainForm(string status, string user, string token, bool autoconnectChat = false, bool autoconnectFs = false) : this()
 		{
-			t.Start();
+			xmlTask.Start();
 			WriteLog(status);
 			this.Channel = user.ToLower();
 			this.token = token;
@@ -176,13 +176,13 @@ namespace BraleLia.Forms
 			// cannot be reached.
 			chkConnectmode.Checked = true;
 			OpenConnection();
-			Timer m = new Timer();
-			m.Interval = 4 * 1000; // 4 seconds
-			m.Tick += t_Tick;
-			m.Start();
+			Timer planTimer = new Timer();
+			planTimer.Interval = 4 * 1000; // 4 seconds
+			planTimer.Tick += PlanTimer_Tick;
+			planTimer.Start();
 		}
 
-		private void t_Tick(object sender, EventArgs e)
+		private void PlanTimer_Tick(object sender, EventArgs e)
 		{
 			if (simconnect != null)
 			{
@@ -627,10 +627,10 @@ namespace BraleLia.Forms
 			// The membership capability is requested before joining so that join and moderator
 			// information is sent for the channel.
 			chatClient.SendRaw("CAP REQ :twitch.tv/membership");
-			WriteLog("Waiting for XML handler... Status: " + t.IsCompleted);
+			WriteLog("Waiting for XML handler... Status: " + xmlTask.IsCompleted);
 			// Joining the channel waits until the airport XML data has loaded, so the first
 			// commands can already look up airports.
-			await t;
+			await xmlTask;
 			WriteLog("Done!");
 			chatClient.Join("#" + Channel);
 			btnConnectchat.Enabled = true;

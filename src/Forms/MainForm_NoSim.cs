@@ -23,7 +23,7 @@ namespace BraleLia.Forms
         /// Created cold and started only by the three-argument constructor. ChatClient_OnConnected
         /// awaits it, so with the parameterless constructor that await never completes.
         /// </summary>
-        Task t = new Task(() => XmlHandler.InitializeAsync().Wait());
+        Task xmlTask = new Task(() => XmlHandler.InitializeAsync().Wait());
         string token;
 
         bool ConnectedMode = false;
@@ -57,7 +57,7 @@ namespace BraleLia.Forms
         }
         public MainForm_NoSim(string status, string user, string token) : this()
         {
-            t.Start();
+            xmlTask.Start();
             WriteLog(status);
             Channel = user.ToLower();
             this.token = token;
@@ -226,8 +226,8 @@ namespace BraleLia.Forms
             WriteLog("Connection ok");
             // Asks the server for membership capability before joining the channel.
             chatClient.SendRaw("CAP REQ :twitch.tv/membership");
-            WriteLog("Waiting for XML handler... Status: " + t.IsCompleted.ToString());
-            await t;
+            WriteLog("Waiting for XML handler... Status: " + xmlTask.IsCompleted.ToString());
+            await xmlTask;
             WriteLog("Done!");
 
             chatClient.Join("#" + Channel);

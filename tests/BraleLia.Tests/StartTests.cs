@@ -23,7 +23,7 @@ namespace BraleLia.Tests
             Assert.Equal("BraleLia | " + Program.Version, Ui.On(form, () => form.Text));
             NotifyIcon tray = Ui.Get<NotifyIcon>(form, "notifyIconStatus");
             Assert.True(Ui.On(form, () => tray.Visible && tray.Icon != null && tray.ContextMenuStrip.Items.Count == 4));
-            Ui.WaitFor(() => Ui.Get<Task>(form, "t").IsCompleted, "runways.xml loads");
+            Ui.WaitFor(() => Ui.Get<Task>(form, "xmlTask").IsCompleted, "runways.xml loads");
             Ui.Do(form, form.Close);
         }
 
