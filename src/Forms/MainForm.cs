@@ -258,14 +258,12 @@ namespace BraleLia.Forms
 
 		private void btnConnectchat_TextChanged(object sender, EventArgs e)
 		{
-			// Index 2 is MenuItemChat, after the header and separator. Reordering the tray menu
-			// breaks this and line 247.
-			notifyIconStatus.ContextMenuStrip.Items[2].Text = btnConnectchat.Text;
+			MenuItemChat.Text = btnConnectchat.Text;
 		}
 
 		private void btnConnect_TextChanged(object sender, EventArgs e)
 		{
-			notifyIconStatus.ContextMenuStrip.Items[3].Text = btnConnect.Text;
+			MenuItemSimconn.Text = btnConnect.Text;
 		}
 
 		private void MenuItemChat_Click(object sender, EventArgs e)

@@ -160,15 +160,13 @@ namespace BraleLia.Forms
 
         private void btnConnectchat_TextChanged(object sender, EventArgs e)
         {
-            // Index 2 is MenuItemChat in the context menu order: header, separator, chat,
-            // simconnect.
-            notifyIconStatus.ContextMenuStrip.Items[2].Text = btnConnectchat.Text;
+            MenuItemChat.Text = btnConnectchat.Text;
         }
 
         private void btnConnect_TextChanged(object sender, EventArgs e)
         {
-            // Index 3 is MenuItemSimconn, but the text is copied from the chat button.
-            notifyIconStatus.ContextMenuStrip.Items[3].Text = btnConnectchat.Text;
+            // The text is copied from the chat button.
+            MenuItemSimconn.Text = btnConnectchat.Text;
         }
 
         private void MenuItemChat_Click(object sender, EventArgs e)
