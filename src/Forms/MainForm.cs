@@ -528,7 +528,7 @@ namespace BraleLia.Forms
 
 		void Simconnect_OnRecvSystemState(SimConnect sender, SIMCONNECT_RECV_SYSTEM_STATE data)
 		{
-			WriteLog("SystemState recv: " + ((uint)data.dwRequestID).ToString() + " / " + ((DATA_REQUESTS)data.dwRequestID).ToString());
+			WriteLog("SystemState recv: " + data.dwRequestID.ToString() + " / " + ((DATA_REQUESTS)data.dwRequestID).ToString());
 			switch ((DATA_REQUESTS)data.dwRequestID)
 			{
 				case DATA_REQUESTS.REFRESH_FLIGHTPLAN:
@@ -580,7 +580,7 @@ namespace BraleLia.Forms
 
 		void Simconnect_OnRecvEvent(SimConnect sender, SIMCONNECT_RECV_EVENT recEvent)
 		{
-			WriteLog("Event recv: " + ((uint)recEvent.uEventID).ToString() + " / " + ((SYSTEM_EVENT)recEvent.uEventID).ToString());
+			WriteLog("Event recv: " + recEvent.uEventID.ToString() + " / " + ((SYSTEM_EVENT)recEvent.uEventID).ToString());
 			switch ((SYSTEM_EVENT)recEvent.uEventID)
 			{
 				case SYSTEM_EVENT.FLIGHTPLAN_CHANGED:

@@ -298,9 +298,9 @@ namespace BraleLia.Forms
                     case "-coords":
                     if (args.Length > 1)
                     {
-                            var AP = BraleLia.FlightData.XmlHandler.GetAirportByIcao(args[1]);
-                            if (AP != null)
-                                chatClient.Send(string.Format("Coords for {0}: Lat {1} Lon {2}", args[1], AP.Coordinates.Latitude, AP.Coordinates.Longitude), Channel);
+                            var airport = XmlHandler.GetAirportByIcao(args[1]);
+                            if (airport != null)
+                                chatClient.Send(string.Format("Coords for {0}: Lat {1} Lon {2}", args[1], airport.Coordinates.Latitude, airport.Coordinates.Longitude), Channel);
                         }
                         break;
                     // With three words a new plan is built from both codes. With two words and an
