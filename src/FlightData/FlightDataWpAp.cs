@@ -392,7 +392,7 @@ namespace BraleLia.FlightData
         /// gets the remaining distance of a waypoint sequence from the current waypoint
         /// </summary>
         /// <param name="waypoints">the waypoint array</param>
-        /// <param name="currentwp">the name of the current waypoint (we need this to find out our position in the list)</param>
+        /// <param name="currentWp">the name of the current waypoint (we need this to find out our position in the list)</param>
         /// <param name="planecoord">the current plane coordinates</param>
         static public double GetRemainingDistance(List<Waypoint> waypoints, string currentWp, Coordinate planecoord)
         {

@@ -432,19 +432,19 @@ namespace BraleLia.Forms
 				flightplanWpts = new List<Waypoint>();
 
 				XmlNode node;
-				foreach (XmlNode node1 in nodeListWpt)
+				foreach (XmlNode wptNode in nodeListWpt)
 				{
-					string wptName;
-					// User waypoints have no ICAO ident, so they get an empty name.
-					if (node1.SelectSingleNode("ATCWaypointType").InnerText == "User")
-						wptName = "";
+					string wptIcao;
+					// User waypoints have no ICAO ident, so they get an empty ICAO.
+					if (wptNode.SelectSingleNode("ATCWaypointType").InnerText == "User")
+						wptIcao = "";
 					else
-						wptName = node1.SelectSingleNode("ICAO/ICAOIdent").InnerText;
+						wptIcao = wptNode.SelectSingleNode("ICAO/ICAOIdent").InnerText;
 
-					string wptTypeName = node1.Attributes["id"].InnerText;
+					string wptName = wptNode.Attributes["id"].InnerText;
 					ISO_Classes.Coordinate wptCoord = new ISO_Classes.Coordinate();
-					wptCoord.ParseIsoString(WpTools.CleanupCoordsForParse(node1.SelectSingleNode("WorldPosition").InnerText));
-					flightplanWpts.Add(new Waypoint(wptName, wptTypeName, wptCoord));
+					wptCoord.ParseIsoString(WpTools.CleanupCoordsForParse(wptNode.SelectSingleNode("WorldPosition").InnerText));
+					flightplanWpts.Add(new Waypoint(wptIcao, wptName, wptCoord));
 				}
 				node = xmlDoc.DocumentElement.SelectSingleNode("/SimBase.Document/FlightPlan.FlightPlan/DestinationLLA");
 				ISO_Classes.Coordinate destCoord = new ISO_Classes.Coordinate();
@@ -477,18 +477,18 @@ namespace BraleLia.Forms
 
 			XmlNodeList nodeListWpt = xmlDoc.DocumentElement.SelectNodes("/SimBase.Document/FlightPlan.FlightPlan/ATCWaypoint");
 			flightplanWpts = new List<Waypoint>();
-			foreach (XmlNode node1 in nodeListWpt)
+			foreach (XmlNode wptNode in nodeListWpt)
 			{
-				string wptName;
-				if (node1.SelectSingleNode("ATCWaypointType").InnerText == "User")
-					wptName = "";
+				string wptIcao;
+				if (wptNode.SelectSingleNode("ATCWaypointType").InnerText == "User")
+					wptIcao = "";
 				else
-					wptName = node1.SelectSingleNode("ICAO/ICAOIdent").InnerText;
+					wptIcao = wptNode.SelectSingleNode("ICAO/ICAOIdent").InnerText;
 
-				string wptTypeName = node1.Attributes["id"].InnerText;
+				string wptName = wptNode.Attributes["id"].InnerText;
 				ISO_Classes.Coordinate wptCoord = new ISO_Classes.Coordinate();
-				wptCoord.ParseIsoString(Waypoint.CleanupCoordsForParse(node1.SelectSingleNode("WorldPosition").InnerText));
-				flightplanWpts.Add(new Waypoint(wptName, wptTypeName, wptCoord));
+				wptCoord.ParseIsoString(Waypoint.CleanupCoordsForParse(wptNode.SelectSingleNode("WorldPosition").InnerText));
+				flightplanWpts.Add(new Waypoint(wptIcao, wptName, wptCoord));
 			}
 			// The first and last waypoints are renamed to the departure and destination names from
 			// the plan. This needs at least one ATCWaypoint, or the index throws.
