@@ -30,11 +30,11 @@ namespace BraleLia.FlightData
             if (waypoints != null)
             {
                 Waypoints = waypoints;
-                List<Waypoint> temp = new List<Waypoint>();
-                temp.Add(Departure);
-                temp.AddRange(waypoints);
-                temp.Add(Destination);
-                Distance = (int)Waypoint.GetDistance(temp);
+                List<Waypoint> waypointList = new List<Waypoint>();
+                waypointList.Add(Departure);
+                waypointList.AddRange(waypoints);
+                waypointList.Add(Destination);
+                Distance = (int)Waypoint.GetDistance(waypointList);
             }
             else
                 Distance = (int)Departure.GetDistanceTo(Destination);
